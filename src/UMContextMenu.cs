@@ -75,16 +75,16 @@ namespace UMContextMenu
 
             //  Добавляем опции меню
             ToolStripMenuItem openInUMInput = new ToolStripMenuItem() { Text = ContextMenuTextUMInput, Image = Properties.Resources.UMInput.ToBitmap() };
-            ToolStripMenuItem openMUSimul = new ToolStripMenuItem() { Text = ContextMenuTextUMSimul, Image = Properties.Resources.UMSimul.ToBitmap() };
+            ToolStripMenuItem openInUMSimul = new ToolStripMenuItem() { Text = ContextMenuTextUMSimul, Image = Properties.Resources.UMSimul.ToBitmap() };
 
             // Добавляем события
             openInUMInput.Click += (sender, args) => OpenInInput();
-            openMUSimul.Click += (sender, args) => OpenInSimul();
+            openInUMSimul.Click += (sender, args) => OpenInSimul();
 
             // Настраиваем элементы меню
             contextMenu.Items.Add(new ToolStripSeparator());
             contextMenu.Items.Add(openInUMInput);
-            contextMenu.Items.Add(openMUSimul);
+            contextMenu.Items.Add(openInUMSimul);
             contextMenu.Items.Add(new ToolStripSeparator());
 
             //  Возвращаем меню
