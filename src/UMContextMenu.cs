@@ -55,7 +55,7 @@ namespace UMContextMenu
                 {
                     // The comparison is case-sensitive and ignores the extension, so among .dat
                     // files only one named exactly "input" qualifies.
-                    return Path.GetFileNameWithoutExtension(globalSelectedItem).CompareTo("input") == 0 ? true : false;
+                    return Path.GetFileNameWithoutExtension(globalSelectedItem).CompareTo("input") == 0;
                 }
                 
             }
