@@ -112,20 +112,20 @@ namespace UMContextMenu
         private bool GetRegistryValues()
         {
             string keyValueAppPath = string.Empty;
-            string keyValueAppName1 = string.Empty;
-            string keyValueAppName2 = string.Empty;
+            string keyValueUMInputAppName = string.Empty;
+            string keyValueUMSimulAppName = string.Empty;
 
             // On a 64-bit OS the key is read under Wow6432Node.
             string subFolder = "SOFTWARE" + (Environment.Is64BitOperatingSystem ? "\\Wow6432Node\\" : "\\") + "Universal Mechanism Software\\UM\\Version";
 
             if (GetRegistryValue(subFolder, "ApplicationPath", out keyValueAppPath) &&
-                GetRegistryValue(subFolder, "UMInputAppName", out keyValueAppName1) &&
-                GetRegistryValue(subFolder, "UMSimulAppName", out keyValueAppName2))
+                GetRegistryValue(subFolder, "UMInputAppName", out keyValueUMInputAppName) &&
+                GetRegistryValue(subFolder, "UMSimulAppName", out keyValueUMSimulAppName))
             {
                 // ApplicationPath is concatenated without a separator, so it must end with a
                 // backslash: "C:\UM\" + "bin\" + "UMInput.exe" gives C:\UM\bin\UMInput.exe.
-                globalInputPath = keyValueAppPath + "bin\\" + keyValueAppName1;
-                globalSimulPath = keyValueAppPath + "bin\\" + keyValueAppName2;
+                globalInputPath = keyValueAppPath + "bin\\" + keyValueUMInputAppName;
+                globalSimulPath = keyValueAppPath + "bin\\" + keyValueUMSimulAppName;
                 // Both executables must exist, so a missing simulator also disables the editor
                 // entry.
                 return (File.Exists(globalInputPath) && File.Exists(globalSimulPath));
